@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+
+internal class Module1
+{
+    /// <summary>
+    /// Removes the downloaded-file mark held in an alternate data stream; the return value is
+    /// ignored, so a file without the mark is not an error.
+    /// </summary>
+    [DllImport("kernel32", EntryPoint = "DeleteFile", CharSet = CharSet.Unicode)]
+    public static extern int DeleteFile(string name);
+
+    internal static void ManagedInit()
+    {
+        Type type;
+        IEnumerator<string> enumerator;
+        string current = null;
+        string str;
+        string str1;
+        Exception exception;
+        Assembly assembly = null;
+        exception = null;
+        // Cleared first so that running init again does not register a library twice.
+        LoaderData.InitMethods.Clear();
+        LoaderData.TickMethods.Clear();
+        LoaderData.KeyboardMethods.Clear();
+        str1 = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+        enumerator = Directory.EnumerateFiles(str1, "ScriptHookVDotNet*.dll").GetEnumerator();
+        try
+        {
+            while (enumerator.MoveNext())
+            {
+                str = enumerator.Current;
+                try
+                {
+                    // The enumerated names are already full paths, so Combine returns them
+                    // unchanged.
+                    current = Path.Combine(str1, str);
+                    Module1.DeleteFile(string.Concat(current, ":Zone.Identifier"));
+                    assembly = Assembly.LoadFrom(current);
+                }
+                catch (Exception exception1)
+                {
+                    exception = exception1;
+                    MessageBox.Show(string.Concat("FATAL: Unable to load '", str, "' due to the following exception:\n\n", exception.ToString()), "Community Script Hook V .NET");
+                    // A library that fails to load is skipped and the rest still load.
+                    continue;
+                }
+                type = assembly.GetType("ScriptHookVDotNet");
+                // Only an abstract type with this exact name is registered; C# static classes are
+                // abstract.
+                if (!(type != null) || !type.IsAbstract)
+                {
+                    continue;
+                }
+                LoaderData.InitMethods.Add(type.GetMethod("Init", BindingFlags.Static | BindingFlags.Public));
+                LoaderData.TickMethods.Add(type.GetMethod("Tick", BindingFlags.Static | BindingFlags.Public));
+                LoaderData.KeyboardMethods.Add(type.GetMethod("KeyboardMessage", BindingFlags.Static | BindingFlags.Public));
+            }
+        }
+        finally
+        {
+            if (enumerator != null)
+            {
+                enumerator.Dispose();
+            }
+        }
+        // Init runs only after every library is loaded; an exception stops the remaining calls.
+        IEnumerator<MethodInfo> enumerator1 = LoaderData.InitMethods.GetEnumerator();
+        if (enumerator1.MoveNext())
+        {
+            do
+            {
+                enumerator1.Current.Invoke((object)null, (object[])null);
+            }
+            while (enumerator1.MoveNext());
+        }
+    }
+
+    internal static void ManagedTick()
+    {
+        IEnumerator<MethodInfo> enumerator = LoaderData.TickMethods.GetEnumerator();
+        if (enumerator.MoveNext())
+        {
+            do
+            {
+                enumerator.Current.Invoke((object)null, (object[])null);
+            }
+            while (enumerator.MoveNext());
+        }
+    }
+
+    internal static void ManagedKeyboardMessage(uint key, [MarshalAs(UnmanagedType.U1)] bool status, [MarshalAs(UnmanagedType.U1)] bool statusCtrl, [MarshalAs(UnmanagedType.U1)] bool statusShift, [MarshalAs(UnmanagedType.U1)] bool statusAlt)
+    {
+        // One argument array is shared by every handler, in KeyboardMessage parameter order.
+        object[] objArray = new object[] { (Keys)(int)key, status, statusCtrl, statusShift, statusAlt };
+        IEnumerator<MethodInfo> enumerator = LoaderData.KeyboardMethods.GetEnumerator();
+        if (enumerator.MoveNext())
+        {
+            do
+            {
+                enumerator.Current.Invoke(null, objArray);
+            }
+            while (enumerator.MoveNext());
+        }
+    }
+}
