@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
@@ -107,5 +108,37 @@ internal class Module1
             }
             while (enumerator.MoveNext());
         }
+    }
+
+    /// <summary>
+    /// Runs when the hook loads the plug-in, as DllMain does.
+    /// </summary>
+    [ModuleInitializer]
+    internal static void DllMain()
+    {
+        ScriptHookV.scriptRegister(typeof(Module1).Module, Module1.ScriptMain);
+        ScriptHookV.keyboardHandlerRegister(Module1.KeyboardHandler);
+    }
+
+    /// <summary>
+    /// Run once by ScriptHookV; never returns.
+    /// </summary>
+    internal static void ScriptMain()
+    {
+        Module1.ManagedInit();
+        while (true)
+        {
+            Module1.ManagedTick();
+            ScriptHookV.scriptWait(0);
+        }
+    }
+
+    /// <summary>
+    /// Gets each key event; the hook passes no Ctrl or Shift state.
+    /// </summary>
+    internal static void KeyboardHandler(uint key, ushort repeats, byte scanCode, bool isExtended, bool isWithAlt, bool wasDownBefore, bool isUpNow)
+    {
+        Keys modifiers = Control.ModifierKeys;
+        Module1.ManagedKeyboardMessage(key, !isUpNow, (modifiers & Keys.Control) != 0, (modifiers & Keys.Shift) != 0, isWithAlt);
     }
 }
