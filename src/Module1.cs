@@ -76,7 +76,7 @@ internal class Module1
         {
             do
             {
-                enumerator1.Current.Invoke((object)null, (object[])null);
+                enumerator1.Current.Invoke(null, null);
             }
             while (enumerator1.MoveNext());
         }
@@ -89,7 +89,7 @@ internal class Module1
         {
             do
             {
-                enumerator.Current.Invoke((object)null, (object[])null);
+                enumerator.Current.Invoke(null, null);
             }
             while (enumerator.MoveNext());
         }
@@ -98,7 +98,7 @@ internal class Module1
     internal static void ManagedKeyboardMessage(uint key, [MarshalAs(UnmanagedType.U1)] bool status, [MarshalAs(UnmanagedType.U1)] bool statusCtrl, [MarshalAs(UnmanagedType.U1)] bool statusShift, [MarshalAs(UnmanagedType.U1)] bool statusAlt)
     {
         // One argument array is shared by every handler, in KeyboardMessage parameter order.
-        object[] objArray = new object[] { (Keys)(int)key, status, statusCtrl, statusShift, statusAlt };
+        object[] objArray = new object[] { (Keys)key, status, statusCtrl, statusShift, statusAlt };
         IEnumerator<MethodInfo> enumerator = LoaderData.KeyboardMethods.GetEnumerator();
         if (enumerator.MoveNext())
         {
