@@ -54,7 +54,7 @@ internal class Module1
                 type = assembly.GetType("ScriptHookVDotNet");
                 // Only an abstract type with this exact name is registered; C# static classes are
                 // abstract.
-                if (!(type != null) || !type.IsAbstract)
+                if (type == null || !type.IsAbstract)
                 {
                     continue;
                 }
