@@ -22,9 +22,7 @@ internal class Module1
         string current = null;
         string str;
         string str1;
-        Exception exception;
         Assembly assembly = null;
-        exception = null;
         // Cleared first so that running init again does not register a library twice.
         LoaderData.InitMethods.Clear();
         LoaderData.TickMethods.Clear();
@@ -44,9 +42,8 @@ internal class Module1
                     Module1.DeleteFile(string.Concat(current, ":Zone.Identifier"));
                     assembly = Assembly.LoadFrom(current);
                 }
-                catch (Exception exception1)
+                catch (Exception exception)
                 {
-                    exception = exception1;
                     MessageBox.Show(string.Concat("FATAL: Unable to load '", str, "' due to the following exception:\n\n", exception.ToString()), "Community Script Hook V .NET");
                     // A library that fails to load is skipped and the rest still load.
                     continue;
