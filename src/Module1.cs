@@ -20,7 +20,6 @@ internal class Module1
         Type type;
         IEnumerator<string> enumerator;
         string current = null;
-        string str;
         string str1;
         Assembly assembly = null;
         // Cleared first so that running init again does not register a library twice.
@@ -33,18 +32,15 @@ internal class Module1
         {
             while (enumerator.MoveNext())
             {
-                str = enumerator.Current;
+                current = enumerator.Current;
                 try
                 {
-                    // The enumerated names are already full paths, so Combine returns them
-                    // unchanged.
-                    current = Path.Combine(str1, str);
                     Module1.DeleteFile(string.Concat(current, ":Zone.Identifier"));
                     assembly = Assembly.LoadFrom(current);
                 }
                 catch (Exception exception)
                 {
-                    MessageBox.Show(string.Concat("FATAL: Unable to load '", str, "' due to the following exception:\n\n", exception.ToString()), "Community Script Hook V .NET");
+                    MessageBox.Show(string.Concat("FATAL: Unable to load '", current, "' due to the following exception:\n\n", exception.ToString()), "Community Script Hook V .NET");
                     // A library that fails to load is skipped and the rest still load.
                     continue;
                 }
