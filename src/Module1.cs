@@ -20,14 +20,14 @@ internal class Module1
         Type type;
         IEnumerator<string> enumerator;
         string current = null;
-        string str1;
+        string folder;
         Assembly assembly = null;
         // Cleared first so that running init again does not register a library twice.
         LoaderData.InitMethods.Clear();
         LoaderData.TickMethods.Clear();
         LoaderData.KeyboardMethods.Clear();
-        str1 = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-        enumerator = Directory.EnumerateFiles(str1, "ScriptHookVDotNet*.dll").GetEnumerator();
+        folder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+        enumerator = Directory.EnumerateFiles(folder, "ScriptHookVDotNet*.dll").GetEnumerator();
         try
         {
             while (enumerator.MoveNext())
@@ -64,14 +64,14 @@ internal class Module1
             }
         }
         // Init runs only after every library is loaded; an exception stops the remaining calls.
-        IEnumerator<MethodInfo> enumerator1 = LoaderData.InitMethods.GetEnumerator();
-        if (enumerator1.MoveNext())
+        IEnumerator<MethodInfo> initEnumerator = LoaderData.InitMethods.GetEnumerator();
+        if (initEnumerator.MoveNext())
         {
             do
             {
-                enumerator1.Current.Invoke(null, null);
+                initEnumerator.Current.Invoke(null, null);
             }
-            while (enumerator1.MoveNext());
+            while (initEnumerator.MoveNext());
         }
     }
 
@@ -91,13 +91,13 @@ internal class Module1
     internal static void ManagedKeyboardMessage(uint key, [MarshalAs(UnmanagedType.U1)] bool status, [MarshalAs(UnmanagedType.U1)] bool statusCtrl, [MarshalAs(UnmanagedType.U1)] bool statusShift, [MarshalAs(UnmanagedType.U1)] bool statusAlt)
     {
         // One argument array is shared by every handler, in KeyboardMessage parameter order.
-        object[] objArray = new object[] { (Keys)key, status, statusCtrl, statusShift, statusAlt };
+        object[] arguments = new object[] { (Keys)key, status, statusCtrl, statusShift, statusAlt };
         IEnumerator<MethodInfo> enumerator = LoaderData.KeyboardMethods.GetEnumerator();
         if (enumerator.MoveNext())
         {
             do
             {
-                enumerator.Current.Invoke(null, objArray);
+                enumerator.Current.Invoke(null, arguments);
             }
             while (enumerator.MoveNext());
         }
